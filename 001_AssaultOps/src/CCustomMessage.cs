@@ -1,0 +1,7 @@
+namespace TaskForce
+{
+    public enum ECustomMessage
+    {
+        PlayerFrozen = 1000
+    }
+}

@@ -1,0 +1,25 @@
+using Engine.Gui;
+using Engine.Resources;
+using Engine.Input;
+using Engine.IO;
+using Engine.Games;
+
+namespace TaskForce
+{
+    #region CEpilogueScreen
+
+    public class CEpilogueScreen : CSkippableSplashScreen
+    {
+        #region Constructors
+
+        public CEpilogueScreen(CLayerParams param)
+            : base(param)
+        {
+            PollActiveControllersOnly = true;
+        }
+
+        #endregion
+    }
+
+    #endregion
+}

@@ -1,0 +1,13 @@
+namespace TaskForce
+{
+    #region EDifficulty
+
+    public enum EDifficulty
+    {
+        Easy,
+        Medium,
+        Hard
+    }
+
+    #endregion
+}

@@ -1,0 +1,12 @@
+namespace TaskForce
+{
+    #region EGameMode
+
+    public enum EGameMode
+    {
+        SinglePlayer = 1,
+        Online
+    }
+
+    #endregion
+}

@@ -1,0 +1,8 @@
+namespace TaskForce
+{
+    public enum EParticleEmitterId
+    {
+        Blood = 1,
+        Smoke
+    }
+}

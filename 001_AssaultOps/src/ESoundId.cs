@@ -1,0 +1,10 @@
+namespace TaskForce
+{
+    public enum ESoundId
+    {
+        FootStep = 1,
+        Impact,
+        Fall,
+        Breathing
+    }
+}

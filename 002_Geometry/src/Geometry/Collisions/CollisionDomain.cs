@@ -1,0 +1,7 @@
+namespace DigitalRune.Geometry.Collisions
+{
+  public class CollisionDomain
+  {
+    private readonly bool _flag;
+  }
+}
