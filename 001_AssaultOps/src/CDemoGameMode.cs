@@ -1,29 +1,17 @@
 using System;
 using Engine;
 using Engine.Audio;
-using Engine.Cameras;
 using Engine.Games;
 using Engine.Games.API;
 using Engine.Games.Action;
-using Engine.Games.Action.AI;
-using Engine.Games.Action.Cameras;
-using Engine.Games.Input;
-using Engine.Games.UI;
-using Engine.Games.Utilities;
 using Engine.Gui;
 using Engine.Gui.API;
-using Engine.Resources;
 using Engine.Input;
 using Engine.Input.API;
-using Engine.IO;
-using Engine.Render;
 using Engine.Graphics;
 using Engine.Graphics.API;
 using Engine.Physics;
 using Engine.Physics.API;
-using Engine.Physics.Actors;
-using AIS = Engine.Games.Action.AI.CStateMachinePool;
-using ACT = Engine.Games.Action.AI.CActionPool;
 
 namespace TaskForce
 {

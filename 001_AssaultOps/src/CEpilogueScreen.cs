@@ -1,7 +1,5 @@
 using Engine.Gui;
-using Engine.Resources;
 using Engine.Input;
-using Engine.IO;
 using Engine.Games;
 
 namespace TaskForce

@@ -1,14 +1,8 @@
 using System;
 using Engine;
 using Engine.Physics;
-using Engine.Cameras;
-using Engine.Resources;
-using Engine.Physics.Actors;
 using Engine.Games;
 using Engine.Games.Action;
-using Engine.Games.Action.AI;
-using Engine.Games.Input;
-using Engine.Games.Action.Cameras;
 using Engine.Audio;
 using Engine.Graphics;
 using Engine.Gui.API;

@@ -1,22 +1,16 @@
 using Engine;
 using Engine.Audio;
-using Engine.Cameras;
 using Engine.Games;
 using Engine.Games.Action;
 using Engine.Games.API;
-using Engine.Games.Input;
-using Engine.Games.UI;
 using Engine.Gui;
 using Engine.Gui.API;
-using Engine.Resources;
 using Engine.Input;
 using Engine.Input.API;
-using Engine.IO;
 using Engine.Online;
 using Engine.Online.API;
 using Engine.Physics;
 using Engine.Physics.API;
-using Engine.Render;
 using Engine.Graphics;
 using Engine.Graphics.API;
 

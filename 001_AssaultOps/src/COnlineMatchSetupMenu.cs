@@ -1,26 +1,17 @@
 using System.Text;
 using Engine;
-using Engine.Cameras;
 using Engine.Games.Action;
-using Engine.Games.Input;
 using Engine.Gui;
 using Engine.Gui.API;
 using Engine.Input;
 using Engine.Input.API;
 using Engine.Games;
-using Engine.Games.Action.AI;
-using Engine.Games.Action.Cameras;
-using Engine.Games.UI;
-using Engine.IO;
 using Engine.Physics;
 using Engine.Online;
 using Engine.Online.API;
-using Engine.Resources;
 using Engine.Audio;
-using Engine.Render;
 using Engine.Graphics;
 using Engine.Graphics.API;
-using Engine.Graphics.ScreenEffects;
 
 namespace TaskForce
 {

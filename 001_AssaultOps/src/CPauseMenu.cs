@@ -2,8 +2,6 @@ using Engine;
 using Engine.Gui;
 using Engine.Games.Action;
 using Engine.Input;
-using Engine.IO;
-using Engine.Resources;
 using Engine.Audio;
 
 namespace TaskForce

@@ -30,7 +30,7 @@ namespace TaskForce
             ISession session = Engine.Online.API.SessionManager.Session;
 
             // Online properties.
-            PlayingOnline = param.GameModeId == (int)CLevelResults.EGameModeId.Online;
+            PlayingOnline = param.GameModeId == (int)EGameMode.Online;
             PlayingOnlineAsHost = PlayingOnline && session != null && session.IsHost;
             PlayingOnlineAsClient = PlayingOnline && session != null && !session.IsHost;
 
@@ -46,7 +46,7 @@ namespace TaskForce
                 TeamPlay = customLevelProperties.GetBoolProperty("TeamPlay");
             }
             // Register animation event handlers.
-            RegisterAnimationEventHandlers((int)EAnimationId.Fall, FallAnimationEventHandler, FallAnimationEventHandler);
+            RegisterAnimationEventHandlers((int)EAnimationId.Death, FallAnimationEventHandler, FallAnimationEventHandler);
 
             // Select initial weapon.
             SelectFirstWeapon();

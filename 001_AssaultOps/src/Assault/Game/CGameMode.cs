@@ -4,7 +4,6 @@ using Engine.Graphics;
 using Engine.Gui;
 using Engine.Input;
 using Engine.Physics;
-using Engine.Pipeline;
 using Engine.Games;
 using Engine.Games.Action;
 using Engine.Logic;

@@ -3,7 +3,6 @@ using Engine;
 using Engine.Audio;
 using Engine.Graphics;
 using Engine.Gui;
-using Engine.Pipeline;
 using Engine.Games.Action;
 
 namespace TaskForce
@@ -29,7 +28,7 @@ namespace TaskForce
 
             if (null != results)
             {
-                if (results.GameModeId == (int)CLevelResults.EGameModeId.Online)
+                if (results.GameModeId == (int)EGameMode.Online)
                 {
                     results.SortByScore();
                     ShowMultiplayerResults(results);

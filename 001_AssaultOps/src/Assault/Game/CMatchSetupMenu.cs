@@ -1,10 +1,7 @@
 using Engine;
 using Engine.Gui;
 using Engine.Input;
-using TForce4 = TaskForce.Team.EDefault;
-using TForce8 = TaskForce.Team.EDefault8;
 using Engine.Games.Action;
-using TaskForce.HeadsUpDisplay;
 
 namespace TaskForce
 {

@@ -1,6 +1,5 @@
 using Engine.Gui;
 using Engine.Input;
-using TForce4 = TaskForce.Team.EDefault;
 
 namespace TaskForce
 {

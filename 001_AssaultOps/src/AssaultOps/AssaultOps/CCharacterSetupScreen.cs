@@ -6,17 +6,12 @@ namespace TaskForce
     using Engine;
     using Engine.Audio;
     using Engine.Gui;
-    using Engine.Cameras;
     using Engine.Games;
     using Engine.Games.Action;
     using Engine.Graphics;
     using Engine.Input;
     using Engine.Online;
     using Engine.Physics;
-    using Engine.Sequencing;
-    using Engine.Transforms;
-    using Engine.Visuals;
-    using Engine.Visuals.Particles;
 
     /// <summary>
     /// The character setup screen.

@@ -8,9 +8,7 @@ namespace TaskForce
     using Engine.Input;
     using Engine.Games;
     using Engine.Gui;
-    using Engine.Gui.Components;
     using Engine.Games.Action;
-    using Engine.Sequencing;
 
     /// <summary>
     /// The score board screen.

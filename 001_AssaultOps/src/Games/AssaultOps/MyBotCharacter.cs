@@ -37,9 +37,9 @@ namespace TaskForce
             // configure initial values according to the level difficulty
             switch (CharacterParams.LevelDifficulty)
             {
-                case (int)CLevelProperties.EDifficulty.Easy: mFiringDelay = TTime.FromMilliseconds(2000); ScaleMaxDamage(0.5f); break;
-                case (int)CLevelProperties.EDifficulty.Normal: mFiringDelay = TTime.FromMilliseconds(1000); ScaleMaxDamage(0.75f); break;
-                case (int)CLevelProperties.EDifficulty.Hard: mFiringDelay = TTime.FromMilliseconds(500); break;
+                case (int)EDifficulty.Easy: mFiringDelay = TTime.FromMilliseconds(2000); ScaleMaxDamage(0.5f); break;
+                case (int)EDifficulty.Medium: mFiringDelay = TTime.FromMilliseconds(1000); ScaleMaxDamage(0.75f); break;
+                case (int)EDifficulty.Hard: mFiringDelay = TTime.FromMilliseconds(500); break;
             }
 
             // reset

@@ -208,11 +208,11 @@ namespace TaskForce
                     {
                         // adjust movement according to remote weapon
                         float speed = 1.0f;
-                        if (posMsg.MainAnimationId == (int)CGameCharacter.EAnimationId.Run
-                            || posMsg.MainAnimationId == (int)CGameCharacter.EAnimationId.Walk
-                            || posMsg.MainAnimationId == (int)CGameCharacter.EAnimationId.TurnLeft
-                            || posMsg.MainAnimationId == (int)CGameCharacter.EAnimationId.TurnRight
-                            || posMsg.MainAnimationId == (int)CGameCharacter.EAnimationId.Stab)
+                        if (posMsg.MainAnimationId == (int)EAnimationId.Run
+                            || posMsg.MainAnimationId == (int)EAnimationId.Walk
+                            || posMsg.MainAnimationId == (int)EAnimationId.TurnLeft
+                            || posMsg.MainAnimationId == (int)EAnimationId.TurnRight
+                            || posMsg.MainAnimationId == (int)EAnimationId.Stab)
                         {
                             speed = GetAnimationSpeedFromWeapon();
                         }

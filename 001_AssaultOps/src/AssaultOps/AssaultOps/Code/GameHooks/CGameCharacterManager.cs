@@ -5,7 +5,6 @@ using Engine.Games;
 using Engine.Audio;
 using Engine.Online;
 using Engine.Graphics;
-using Engine.Storage;
 using Engine.Input;
 
 namespace TaskForce

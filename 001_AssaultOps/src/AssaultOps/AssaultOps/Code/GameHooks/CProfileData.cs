@@ -2,7 +2,6 @@ using Engine;
 using Engine.Games;
 using Engine.Games.Action;
 using Engine.Input;
-using Engine.Storage;
 using System.IO;
 using Engine.Online;
 

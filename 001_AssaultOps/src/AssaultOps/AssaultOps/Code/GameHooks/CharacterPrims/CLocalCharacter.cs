@@ -179,7 +179,7 @@ namespace TaskForce
 						AddClipsToAllWeapons(trigger.ItemAmount);  
 						break;
 
-					case (int)ETriggerId.HealthKit:
+					case (int)ETriggerId.Health:
 						trigger.Disable();
 
 						// pick item

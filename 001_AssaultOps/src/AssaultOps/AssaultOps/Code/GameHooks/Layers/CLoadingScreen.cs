@@ -3,11 +3,9 @@ using Engine.Graphics;
 using Engine.Gui;
 using Engine.Games;
 using Engine.Games.Action;
-using Engine.Sprites;
 using Engine.Logic;
 using Engine.Physics;
 using Engine.Input;
-using Engine.Storage;
 using Engine.AI;
 
 namespace TaskForce

@@ -3,7 +3,6 @@ using Engine.Games;
 using Engine.Games.Action;
 using Engine.Graphics;
 using Engine.Gui;
-using Engine.Sprites;
 using Engine.Audio;
 
 namespace TaskForce
