@@ -286,7 +286,7 @@ namespace Engine.Games.Action
             }
         }
 
-        // A frame: the state machines, the animations, the movement, the weapons and the sub-entities.
+        // A frame: the weapons, the state machines, the animations, the movement and the sub-entities.
         public override void Update(TTime elapsed)
         {
             base.Update(elapsed);
@@ -294,15 +294,15 @@ namespace Engine.Games.Action
             {
                 return;
             }
+            foreach (CWeapon weapon in mWeapons)
+            {
+                weapon.Update(elapsed);
+            }
             StateMachine.Update(elapsed);
             UpdateAnimations(elapsed);
             if (IsPlaying)
             {
                 Position = Position + LinearVelocity * elapsed.FloatSeconds;
-            }
-            foreach (CWeapon weapon in mWeapons)
-            {
-                weapon.Update(elapsed);
             }
             OnAttachWeapons();
             foreach (CEntity entity in mSubEntities)
