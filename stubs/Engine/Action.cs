@@ -317,6 +317,10 @@ namespace Engine.Games.Action
             mLoadingFrames = 2;
             mCompletedLastLevel = false;
             Engine.Gui.API.LayerManager.OpenLayer("LoadingScreen", CurrentLevelParams);
+            if (IsOnlineMode)
+            {
+                Engine.Gui.API.LayerManager.OpenLayer(CurrentLevelParams.NotificationLayerName, null);
+            }
         }
 
         public void PauseLevel(bool pause)
@@ -338,7 +342,7 @@ namespace Engine.Games.Action
                 mLevel = null;
                 mResultsOpened = false;
                 Engine.Gui.API.LayerManager.CloseLayer(CLevel.DisplayLayerName);
-                Engine.Gui.API.LayerManager.CloseLayer("LevelResultsDialog");
+                Engine.Gui.API.LayerManager.CloseLayer(CurrentLevelParams.ResultsDialogName);
             }
             mPaused = false;
         }
@@ -411,7 +415,7 @@ namespace Engine.Games.Action
                 mLevel.Tick(elapsed);
                 if (mLevel != null && mLevel.InResults)
                 {
-                    bool open = Engine.Gui.API.LayerManager.LayerIsOpen("LevelResultsDialog");
+                    bool open = Engine.Gui.API.LayerManager.LayerIsOpen(CurrentLevelParams.ResultsDialogName);
                     if (mResultsOpened && !open)
                     {
                         QuitLevel(false);
@@ -490,6 +494,7 @@ namespace Engine.Games.Action
         internal int DefaultTimeLimit { get { return CData.Int(Element, "TimeLimit", 0); } }
         internal int DefaultScoreLimit { get { return CData.Int(Element, "ScoreLimit", 0); } }
         internal bool PublishScores { get { return CData.String(Element, "PublishScores") == "true"; } }
+        internal string ResultsDialogName { get { return CData.String(Element, "ResultsDialog") ?? "LevelResultsDialog"; } }
     }
 
     #endregion

@@ -480,13 +480,26 @@ namespace Engine.Games.Action
             }
         }
 
-        // Hands the messages from this character's player to OnMessageReceived.
+        // Hands the messages from this character's player to OnMessageReceived, after moving it as its position and
+        // spawn messages say.
         protected void ReceiveMessages()
         {
             ISession session = Engine.Online.API.SessionManager.Session;
             while (mMessages.Count > 0)
             {
-                OnMessageReceived(mMessages.Dequeue(), session);
+                CMessage msg = mMessages.Dequeue();
+                CPlayerPositionMessage position = msg as CPlayerPositionMessage;
+                if (position != null && msg.Code == CMessageCodes.PlayerSpawn)
+                {
+                    Spawn(position.Position, position.Forward);
+                }
+                else if (position != null)
+                {
+                    Position = position.Position;
+                    ForwardVector = position.Forward;
+                    PlayAnimation(position.MainAnimationId, false);
+                }
+                OnMessageReceived(msg, session);
             }
         }
 

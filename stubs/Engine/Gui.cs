@@ -477,7 +477,7 @@ namespace Engine.Gui
 
     #region CNotificationWindow
 
-    // Shows each notification's text in its Text label for its duration, one after the other.
+    // Shows each notification's text in its Text label for its duration (counted while open), one after the other.
     public class CNotificationWindow : CLayer
     {
         public CNotificationWindow(CLayerParams param)
@@ -506,13 +506,6 @@ namespace Engine.Gui
                     ShowFirst();
                 }
             }
-        }
-
-        protected override void OnClose(bool closingAllLayers)
-        {
-            mQueue.Clear();
-            ShowFirst();
-            base.OnClose(closingAllLayers);
         }
 
         private void ShowFirst()

@@ -172,17 +172,13 @@ namespace Engine.Games.Action
             CLevelResults results = new CLevelResults(LevelParams.GameModeId, LevelParams.LevelDescription, Success);
             foreach (CCharacter character in mCharacters)
             {
+                results.Add(character.GetLevelResultsInternal(Success));
                 if (!character.IsRemote)
                 {
-                    results.Add(character.GetLevelResultsInternal(Success));
                     character.StoreResults(LevelParams.Index, Success);
                 }
-                else
-                {
-                    results.Add(character.GetLevelResultsInternal(Success));
-                }
             }
-            Engine.Gui.API.LayerManager.OpenLayer("LevelResultsDialog", results);
+            Engine.Gui.API.LayerManager.OpenLayer(LevelParams.ResultsDialogName, results);
         }
 
         protected virtual void OnMessageReceived(CMessage msg, ISession session)

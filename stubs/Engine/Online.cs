@@ -211,12 +211,7 @@ namespace Engine.Online
             if (EventHandler != null) EventHandler.OnHostChanged(this);
         }
 
-        // Test only: the host ends the game, or the whole session.
-        public void EndGameRemotely()
-        {
-            EndGame();
-        }
-
+        // Test only: the host ends the whole session.
         public void EndSession()
         {
             HasEnded = true;
@@ -314,14 +309,11 @@ namespace Engine.Online
             {
                 CSession session = row <= mSessions.Count ? mSessions[row - 1] : null;
                 HideWindow("Session" + row, session == null);
+                HideWindow("Session" + row + "Info", session == null);
                 if (session != null)
                 {
                     ChangeLabelText("Session" + row + "Info", string.Format(SessionInfoFormat ?? "{0}", session.HostName,
                         session.AllPlayersCount, MaxPlayers, session.IsPublic ? "Open" : "", "v" + session.Version));
-                }
-                else
-                {
-                    ChangeLabelText("Session" + row + "Info", "");
                 }
             }
             ChangeLabelText(StatusLabel, mSessions.Count > 0 ? mSessions.Count + " sessions found" : "No sessions found");

@@ -20,6 +20,31 @@ namespace TaskForce.Tests
 
         public string Folder { get; private set; }
 
+        // Runs a script: a string is a line of input (a leading number N: N frames), an Action runs at the start of
+        // the frame that follows it.
+        public string Play(params object[] steps)
+        {
+            System.Text.StringBuilder input = new System.Text.StringBuilder();
+            System.Collections.Generic.Dictionary<int, Action> actions = new System.Collections.Generic.Dictionary<int, Action>();
+            int frames = 0;
+            foreach (object step in steps)
+            {
+                string line = step as string;
+                if (line != null)
+                {
+                    input.Append(line).Append('\n');
+                    string[] tokens = line.Split(' ');
+                    int count;
+                    frames += int.TryParse(tokens[0], out count) ? count : 1;
+                }
+                else
+                {
+                    actions[frames + 1] = (Action)Delegate.Combine(actions.ContainsKey(frames + 1) ? actions[frames + 1] : null, (Action)step);
+                }
+            }
+            return Run(input.ToString(), frame => { if (actions.ContainsKey(frame)) actions[frame](); });
+        }
+
         public string Run(string input, Action<int> onFrame = null)
         {
             TextReader oldIn = Console.In;
