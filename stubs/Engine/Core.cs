@@ -241,17 +241,17 @@ namespace Engine
 
     public struct TColor
     {
-        public float R;
-        public float G;
-        public float B;
-        public float A;
+        private float mR;
+        private float mG;
+        private float mB;
+        private float mA;
 
         public TColor(float r, float g, float b, float a)
         {
-            R = r;
-            G = g;
-            B = b;
-            A = a;
+            mR = r;
+            mG = g;
+            mB = b;
+            mA = a;
         }
     }
 

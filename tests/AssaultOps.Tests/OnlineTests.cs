@@ -180,6 +180,20 @@ namespace TaskForce.Tests
         }
 
         [Fact]
+        public void JoinMatchEntersAMatchInProgress()
+        {
+            CSession found = null;
+            string output = mRunner.Play((Action)(() => { found = SessionManager.AddFoundSession("Host1", false, 1); found.StartGame(); }),
+                "Down", "", "Down", "", "Enter", "", "Down", "", "Enter", "", "Enter", "", "Down", "", "Down", "", "Down", "", "Down", "", "Enter", "", "", "");
+            Assert.Contains("GameInProgress Player1Name=\"Host1\"", output);
+            Assert.Contains(" >JoinMatch FooterAB", output);
+            CMessage joined = found.GetPlayerByIndex(0).RetrieveMessage();
+            while (joined != null && !(joined is CPlayerJoinedMessage)) joined = found.GetPlayerByIndex(0).RetrieveMessage();
+            Assert.NotNull(joined);
+            Assert.Contains("[LoadingScreen] LevelDescription=\"Compound: deathmatch\"", output);
+        }
+
+        [Fact]
         public void LeavingTheSetupLeavesTheSession()
         {
             string output = mRunner.Play(Script(Host, new object[] { "Escape", "", "Enter", "" }));
@@ -222,9 +236,12 @@ namespace TaskForce.Tests
         [Fact]
         public void JoiningAnotherVersionOpensTheVersionDialog()
         {
-            string output = mRunner.Play((Action)(() => SessionManager.AddFoundSession("Old", false, 0)),
-                "Down", "", "Down", "", "Enter", "", "Down", "", "Enter", "", "Enter", "");
+            // a session found after the screen opened shows on Refresh
+            string output = mRunner.Play("Down", "", "Down", "", "Enter", "", "Down", "", "Enter", "",
+                (Action)(() => SessionManager.AddFoundSession("Old", false, 0)), "Buttons.Y", "", "Enter", "", "Enter", "", "Escape", "");
+            Assert.Contains("[SessionsScreen] SystemLinkTitle Status=\"1 sessions found\" >Session1 Session1Info=\"Old ", output);
             Assert.Contains("[OlderVersionDialog]", output);
+            Assert.Contains("[SessionsScreen] closed\n[MultiplayerMenu] >XboxLive", output);
             output = mRunner.Play((Action)(() => SessionManager.AddFoundSession("New", false, 2)),
                 "Down", "", "Down", "", "Enter", "", "Down", "", "Enter", "", "Enter", "");
             Assert.Contains("[NewerVersionDialog]", output);
