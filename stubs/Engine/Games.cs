@@ -328,9 +328,9 @@ namespace Engine.Games.API
             public int mScore;
         }
 
+        // No other machine is here to share score boards with.
         public static void StartSharing()
         {
-            sSharing = true;
         }
 
         public static void InsertGlobalScore(int gameModeId, int stageId, string playerName, int score)
@@ -367,12 +367,10 @@ namespace Engine.Games.API
         {
             sLocal.Clear();
             sGlobal.Clear();
-            sSharing = false;
         }
 
         private static List<TScore> sLocal = new List<TScore>();
         private static List<TScore> sGlobal = new List<TScore>();
-        private static bool sSharing;
     }
 
     #endregion
