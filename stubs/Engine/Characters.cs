@@ -226,10 +226,7 @@ namespace Engine.Games.Action
         internal byte OnlineIdInternal { get { return mParams.OnlineId; } }
         internal CCharacterParams CharacterParamsInternal { get { return mParams; } }
         internal bool ObjectiveAchievedInternal { get { return ObjectiveAchieved; } }
-        internal int MainAnimationId { get { return mAnimationId; } }
-        internal int UpperAnimationId { get { return mUpperAnimationId; } }
         internal float AnimationSpeed { get { return mAnimationSpeed; } }
-        internal CCapsuleBody Body { get { return mBody; } }
 
         internal TSharedCharacterData SharedData
         {
@@ -546,7 +543,7 @@ namespace Engine.Games.Action
 
         protected void ShowOnlineNotification(string text, TTime duration)
         {
-            CLevelParams level = mParams.Level != null ? LevelParamsOf(mParams.Level) : null;
+            CLevelParams level = mParams.Level != null ? mParams.Level.ParamsInternal : null;
             string layerName = level != null && level.NotificationLayerName != null ? level.NotificationLayerName : "OnlineNotificationWindow";
             Engine.Gui.CNotificationWindow window = Engine.Gui.API.LayerManager.GetLayer(layerName) as Engine.Gui.CNotificationWindow;
             if (window != null && window.IsOpen)
@@ -770,11 +767,6 @@ namespace Engine.Games.Action
             {
                 session.SendMessageToAllPlayers(0, msg);
             }
-        }
-
-        private static CLevelParams LevelParamsOf(CLevel level)
-        {
-            return level.ParamsInternal;
         }
 
         // Advances the animations; the handlers registered for the main animation are called with their index, the
