@@ -602,11 +602,12 @@ namespace Engine.Games.Action
         Clock
     }
 
-    // Codes the engine gives its position and spawn messages.
+    // Codes the engine gives the messages the game does not name.
     internal static class CMessageCodes
     {
         public const int PlayerPosition = 308;
         public const int PlayerSpawn = 309;
+        public const int PlayerJoined = 310;
         public const int MatchOver = 311;
     }
 
@@ -627,7 +628,7 @@ namespace Engine.Games.Action
 
     public class CPlayerJoinedMessage : CMessage
     {
-        public CPlayerJoinedMessage() { Code = 310; }
+        public CPlayerJoinedMessage() { Code = CMessageCodes.PlayerJoined; }
     }
 
     public class CPlayerPositionMessage : CMessage

@@ -430,7 +430,7 @@ namespace Engine.Gui
         internal CButton.Callback OnCancel { get; private set; }
     }
 
-    // A dialog: a Text label, OK, and Cancel where its params give a cancel callback.
+    // A dialog: a Text label and OK; Escape calls the cancel callback its params give, if any.
     public class CDialog : CMenu
     {
         public CDialog(CLayerParams param)
@@ -442,8 +442,6 @@ namespace Engine.Gui
         {
             mParams = param as CDialogParams;
             RegisterButtonCallback("OK", OnOK);
-            RegisterButtonCallback("Cancel", OnCancelButton);
-            HideWindow("Cancel", mParams == null || mParams.OnCancel == null);
             base.OnOpen(param);
         }
 
@@ -456,18 +454,13 @@ namespace Engine.Gui
             CloseThisLayer();
         }
 
-        private void OnCancelButton()
+        protected override void OnCancel(TAction action, EControllerId controllerId)
         {
             if (mParams != null && mParams.OnCancel != null)
             {
                 mParams.OnCancel();
             }
             CloseThisLayer();
-        }
-
-        protected override void OnCancel(TAction action, EControllerId controllerId)
-        {
-            OnCancelButton();
         }
 
         private CDialogParams mParams;
