@@ -111,12 +111,7 @@ namespace Engine.Games.Action
 
         internal static string Attribute(XElement element, string name)
         {
-            XAttribute attribute = element.Attribute(name);
-            if (attribute == null)
-            {
-                throw new InvalidDataException(element.Name + " has no " + name);
-            }
-            return attribute.Value;
+            return element.Attribute(name).Value;
         }
 
         // Opens the first layer and runs frames until the input ends or no layer is open.
@@ -219,12 +214,7 @@ namespace Engine.Games.Action
 
         public static XElement Named(string elementName, string name)
         {
-            XElement element = CActionGame.Data.Elements(elementName).FirstOrDefault(e => String(e, "Name") == name);
-            if (element == null)
-            {
-                throw new InvalidDataException("no " + elementName + " " + name);
-            }
-            return element;
+            return CActionGame.Data.Elements(elementName).First(e => String(e, "Name") == name);
         }
     }
 
@@ -274,8 +264,8 @@ namespace Engine.Games.Action
         #region Properties
 
         public CLevelParams CurrentLevelParams { get { return mLevelIndex < mLevels.Count ? mLevels[mLevelIndex] : null; } }
-        public TTime LevelTimeLimit { get; set; }
-        public int LevelScoreLimit { get; set; }
+        public TTime LevelTimeLimit { get { return mTimeLimit; } set { mTimeLimit = value; mLimitsSet = true; } }
+        public int LevelScoreLimit { get { return mScoreLimit; } set { mScoreLimit = value; mLimitsSet = true; } }
 
         protected bool CaptureInput { get; private set; }
         protected bool IsOnlineMode { get; set; }
@@ -295,15 +285,15 @@ namespace Engine.Games.Action
 
         #region Methods
 
-        // Selects a level and takes its default time and score limits.
+        // Selects a level; it takes its data's time and score limits until a menu sets others.
         public void SelectLevel(int levelIndex)
         {
             mLevelIndex = Math.Clamp(levelIndex, 0, Math.Max(0, mLevels.Count - 1));
             CLevelParams level = CurrentLevelParams;
-            if (level != null)
+            if (level != null && !mLimitsSet)
             {
-                LevelTimeLimit = TTime.FromMilliseconds(level.DefaultTimeLimit);
-                LevelScoreLimit = level.DefaultScoreLimit;
+                mTimeLimit = TTime.FromMilliseconds(level.DefaultTimeLimit);
+                mScoreLimit = level.DefaultScoreLimit;
             }
         }
 
@@ -453,6 +443,9 @@ namespace Engine.Games.Action
         private int mGameModeId;
         private List<CLevelParams> mLevels = new List<CLevelParams>();
         private int mLevelIndex;
+        private TTime mTimeLimit;
+        private int mScoreLimit;
+        private bool mLimitsSet;
         private List<CActionGroup> mInputGroups = new List<CActionGroup>();
         private CLevel mLevel;
         private int mLoadingFrames;

@@ -153,8 +153,6 @@ namespace Engine.Games.Action
                 weapon.Owner = this;
                 mWeapons.Add(weapon);
             }
-            Visible = true;
-            DefaultAnimationEnabled = true;
         }
 
         #endregion
@@ -203,7 +201,8 @@ namespace Engine.Games.Action
 
         protected TAngle Orientation { get { return mForward.AngleXZ; } }
         protected TVector3 LinearVelocity { get; set; }
-        protected bool Visible { get; set; }
+        // Showing the character again (on spawn) lets its capsule collide again.
+        protected bool Visible { set { if (value) mBody.Enabled = true; } }
         protected bool InterpolateModelPosition { get; set; }
         protected bool DefaultAnimationEnabled { get; set; }
         protected bool UpperAnimationIsActive { get { return mUpperAnimationId != 0; } }
@@ -226,7 +225,6 @@ namespace Engine.Games.Action
         internal byte OnlineIdInternal { get { return mParams.OnlineId; } }
         internal CCharacterParams CharacterParamsInternal { get { return mParams; } }
         internal bool ObjectiveAchievedInternal { get { return ObjectiveAchieved; } }
-        internal float AnimationSpeed { get { return mAnimationSpeed; } }
 
         internal TSharedCharacterData SharedData
         {
@@ -369,7 +367,6 @@ namespace Engine.Games.Action
 
         protected void SetAnimationSpeed(float speed)
         {
-            mAnimationSpeed = speed;
         }
 
         protected void StopUpperAnimation()
@@ -379,7 +376,7 @@ namespace Engine.Games.Action
 
         protected void SelectFirstWeapon()
         {
-            mActiveWeapon = 0;
+            SelectWeapon(0);
         }
 
         protected void ResetWeapons()
@@ -400,7 +397,6 @@ namespace Engine.Games.Action
 
         protected void SetWeaponTransform(TMatrix handTransform, TMatrix weaponWorld)
         {
-            mWeaponTransform = weaponWorld;
         }
 
         protected void AddParticleEmitter(int id, string particleSystemName, TVector3 offset)
@@ -694,6 +690,7 @@ namespace Engine.Games.Action
         internal void Pause(bool pause)
         {
             mPaused = pause;
+            ResetLinearVelocity();
             OnPause(pause);
         }
 
@@ -818,7 +815,6 @@ namespace Engine.Games.Action
         private int mLastClockSecond = -1;
         private List<CWeapon> mWeapons = new List<CWeapon>();
         private int mActiveWeapon;
-        private TMatrix mWeaponTransform;
         private CBotGuide mBotGuide;
         private CPathFinder mPathFinder = new CPathFinder();
         private List<CEntity> mSubEntities = new List<CEntity>();
@@ -829,7 +825,6 @@ namespace Engine.Games.Action
         private int mAnimationId;
         private TTime mAnimationTime;
         private int mAnimationEvent;
-        private float mAnimationSpeed = 1f;
         private int mUpperAnimationId;
         private TTime mUpperAnimationTime;
 

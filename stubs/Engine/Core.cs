@@ -33,10 +33,10 @@ namespace Engine
             mMilliseconds = 0;
         }
 
-        // Negative times show as zero; the display stops at 99:59.99.
+        // Negative times show as zero.
         public void GetAsStopWatch(out int minutes, out int seconds, out int fraction)
         {
-            int ms = Math.Clamp(mMilliseconds, 0, 99 * 60000 + 59999);
+            int ms = Math.Max(mMilliseconds, 0);
             minutes = ms / 60000;
             seconds = (ms / 1000) % 60;
             fraction = (ms % 1000) / 10;
@@ -138,41 +138,20 @@ namespace Engine
 
     #region TMatrix
 
-    // Row-vector 4x4 matrix laid out like XNA's Matrix (translation in M41..M43).
+    // A world transform: only its translation and its forward vector are kept.
     public struct TMatrix
     {
-        public float M11, M12, M13, M14;
-        public float M21, M22, M23, M24;
-        public float M31, M32, M33, M34;
-        public float M41, M42, M43, M44;
-
         public static TMatrix Identity
         {
-            get { return new TMatrix { M11 = 1f, M22 = 1f, M33 = 1f, M44 = 1f }; }
+            get { return new TMatrix { Forward = new TVector3(0f, 0f, -1f) }; }
         }
 
-        public TVector3 Translation { get { return new TVector3(M41, M42, M43); } }
+        public TVector3 Translation { get; private set; }
+        public TVector3 Forward { get; private set; }
 
-        // As XNA: forward is minus the third row.
-        public TVector3 Forward { get { return new TVector3(-M31, -M32, -M33); } }
-
-        // As XNA's Matrix.CreateWorld with up = (0,1,0); a vertical forward falls back to right = +X.
         public static TMatrix CreateWorld(TVector3 position, TVector3 forward)
         {
-            TVector3 backward = (forward * -1f).GetNormalized();
-            TVector3 right = new TVector3(0f, 1f, 0f).Cross(backward).GetNormalized();
-            if (right.IsZero)
-            {
-                right = new TVector3(1f, 0f, 0f);
-            }
-            TVector3 up = backward.Cross(right);
-            return new TMatrix
-            {
-                M11 = right.X, M12 = right.Y, M13 = right.Z,
-                M21 = up.X, M22 = up.Y, M23 = up.Z,
-                M31 = backward.X, M32 = backward.Y, M33 = backward.Z,
-                M41 = position.X, M42 = position.Y, M43 = position.Z, M44 = 1f
-            };
+            return new TMatrix { Translation = position, Forward = forward.GetNormalized() };
         }
     }
 
@@ -241,17 +220,8 @@ namespace Engine
 
     public struct TColor
     {
-        private float mR;
-        private float mG;
-        private float mB;
-        private float mA;
-
         public TColor(float r, float g, float b, float a)
         {
-            mR = r;
-            mG = g;
-            mB = b;
-            mA = a;
         }
     }
 
@@ -264,7 +234,7 @@ namespace Engine
         public const float LargeFloat = 1e30f;
 
         // Fixed seed so that runs are deterministic.
-        private static readonly Random mRandom = new Random(12345);
+        private static readonly Random sRandom = new Random(12345);
 
         public static int Clamp(int value, int min, int max) { return value < min ? min : (value > max ? max : value); }
         public static float Clamp(float value, float min, float max) { return value < min ? min : (value > max ? max : value); }
@@ -277,7 +247,7 @@ namespace Engine
         // In [0, 1): 24 random bits, so the float never rounds up to 1.
         public static float GetRandomFloat()
         {
-            return mRandom.Next(1 << 24) / (float)(1 << 24);
+            return sRandom.Next(1 << 24) / (float)(1 << 24);
         }
     }
 
@@ -429,12 +399,11 @@ namespace Engine
 
     #region CPropertyParser
 
-    // "Name=Value" pairs separated by ';', whitespace around names and values ignored; names are
-    // case-insensitive, a later pair wins, entries without '=' are ignored.
+    // "Name=Value" pairs separated by ';', whitespace around names and values ignored; a later pair wins, entries
+    // without '=' are ignored.
     public class CPropertyParser
     {
-        private readonly Dictionary<string, string> mProperties =
-            new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        private readonly Dictionary<string, string> mProperties = new Dictionary<string, string>();
 
         public CPropertyParser(string properties)
         {
@@ -453,13 +422,10 @@ namespace Engine
             }
         }
 
-        // True for "true", "1" or "yes" (any case); false when absent.
+        // False when absent.
         public bool GetBoolProperty(string name)
         {
-            string value = GetStringProperty(name);
-            return value != null && (value == "1"
-                || string.Equals(value, "true", StringComparison.OrdinalIgnoreCase)
-                || string.Equals(value, "yes", StringComparison.OrdinalIgnoreCase));
+            return GetStringProperty(name) == "true";
         }
 
         // Null when absent.

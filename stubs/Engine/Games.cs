@@ -1,5 +1,5 @@
 // Plain stand-in for the unavailable engine: the game layer's profile, loading and splash screens, options menu and
-// score boards (kept in memory).
+// score boards.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -254,7 +254,7 @@ namespace Engine.Games
 
         internal override void HandleInput(CInputFrame input)
         {
-            int rows = RowCount;
+            int rows = CountRows("Row");
             List<Engine.Games.API.ScoreBoardManager.TScore> scores = Engine.Games.API.ScoreBoardManager.GetScores(mShowingGlobal);
             if ((input.KeyPressed(Keys.Up) || input.ButtonPressed(Buttons.DPadUp)) && mFirstRow > 0)
             {
@@ -272,23 +272,10 @@ namespace Engine.Games
             }
         }
 
-        private int RowCount
-        {
-            get
-            {
-                int rows = 0;
-                while (GetWindow("Row" + (rows + 1)) != null)
-                {
-                    rows++;
-                }
-                return rows;
-            }
-        }
-
         private void Refresh()
         {
             List<Engine.Games.API.ScoreBoardManager.TScore> scores = Engine.Games.API.ScoreBoardManager.GetScores(mShowingGlobal);
-            int rows = RowCount;
+            int rows = CountRows("Row");
             for (int i = 0; i < rows; i++)
             {
                 int index = mFirstRow + i;
@@ -317,7 +304,8 @@ namespace Engine.Games.API
 {
     #region ScoreBoardManager
 
-    // The local and global score tables, in memory: a player's best score a game mode and stage.
+    // The local and global score tables: a player's best score a game mode and stage. The local table is kept in
+    // Saves/ beside the profile, the global one (other machines) in memory.
     public static class ScoreBoardManager
     {
         internal struct TScore
@@ -341,6 +329,8 @@ namespace Engine.Games.API
         public static void InsertLocalScore(int gameModeId, int stageId, string playerName, int score)
         {
             Insert(sLocal, gameModeId, stageId, playerName, score);
+            Directory.CreateDirectory("Saves");
+            File.WriteAllLines(LocalFileName, sLocal.ConvertAll(s => s.mGameModeId + " " + s.mStageId + " " + s.mScore + " " + s.mPlayerName));
         }
 
         private static void Insert(List<TScore> table, int gameModeId, int stageId, string playerName, int score)
@@ -367,7 +357,18 @@ namespace Engine.Games.API
         {
             sLocal.Clear();
             sGlobal.Clear();
+            if (File.Exists(LocalFileName))
+            {
+                foreach (string line in File.ReadAllLines(LocalFileName))
+                {
+                    string[] parts = line.Split(' ', 4);
+                    sLocal.Add(new TScore { mGameModeId = int.Parse(parts[0]), mStageId = int.Parse(parts[1]), mScore = int.Parse(parts[2]), mPlayerName = parts[3] });
+                }
+            }
         }
+
+        // This machine's table, a line a score: game mode, stage, score and player name.
+        private static readonly string LocalFileName = Path.Combine("Saves", "LocalScores.txt");
 
         private static List<TScore> sLocal = new List<TScore>();
         private static List<TScore> sGlobal = new List<TScore>();

@@ -276,7 +276,7 @@ namespace Engine.Gui
             {
                 index = 0;
             }
-            MoveFocus(Math.Clamp(index, 0, focusable.Count - 1), true);
+            MoveFocus(Math.Clamp(index, 0, Math.Max(focusable.Count - 1, 0)), true);
         }
 
         private void ChangeSpinner(int delta)
@@ -549,7 +549,9 @@ namespace Engine.Gui.API
             sClosing.RemoveAll(c => c.Key == layer);
             if (!layer.IsOpen)
             {
-                sOpen.Add(layer);
+                // an open dialog stays on top, with the focus, until it closes
+                int dialog = layer is CDialog ? -1 : sOpen.FindIndex(l => l is CDialog);
+                sOpen.Insert(dialog >= 0 ? dialog : sOpen.Count, layer);
                 layer.IsOpen = true;
                 layer.Open(param);
             }

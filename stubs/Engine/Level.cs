@@ -140,7 +140,8 @@ namespace Engine.Games.Action
             PlayVoice(0, false);
         }
 
-        // Finishes the level at its time limit (zero: none) or when its objective is achieved.
+        // Finishes the level at its time limit (zero: none), when its objective is achieved or when the host's match is
+        // over.
         protected virtual int OnLoopPlayingState(TTime elapsed)
         {
             bool timeUp = mTimeLimit > TTime.Zero && StateMachine.CurrentStateLoopTime >= mTimeLimit;
@@ -149,7 +150,7 @@ namespace Engine.Games.Action
                 Success = true;
                 return (int)EState.Finishing;
             }
-            return timeUp ? (int)EState.Finishing : (int)EState.Playing;
+            return timeUp || mMatchOver ? (int)EState.Finishing : (int)EState.Playing;
         }
 
         protected virtual void OnEnterFinishingState()
@@ -166,7 +167,7 @@ namespace Engine.Games.Action
             return (int)EState.Results;
         }
 
-        // Gathers the results, stores and submits the scores, then shows the results dialog.
+        // Gathers the results, stores and submits the scores, saves the profile, then shows the results dialog.
         protected virtual void OnEnterResultsState()
         {
             CLevelResults results = new CLevelResults(LevelParams.GameModeId, LevelParams.LevelDescription, Success);
@@ -178,6 +179,7 @@ namespace Engine.Games.Action
                     character.StoreResults(LevelParams.Index, Success);
                 }
             }
+            Engine.Input.API.ControllerManager.GetProfileData<CCommonProfileData>(0).Save();
             Engine.Gui.API.LayerManager.OpenLayer(LevelParams.ResultsDialogName, results);
         }
 
@@ -206,6 +208,7 @@ namespace Engine.Games.Action
             {
                 level.AddTrigger(CData.String(item, "Template"), CData.Vector(item, "Position", TVector3.Zero));
             }
+            level.mManager = manager;
             level.mCharacters.AddRange(manager.CreateCharacters(level, gameMode.OnlineMode));
             level.OnFinalLoadingStep();
             Engine.Gui.API.LayerManager.OpenLayer(DisplayLayerName, null);
@@ -314,6 +317,11 @@ namespace Engine.Games.Action
             {
                 CMessage msg = local.RetrieveMessage();
                 CCharacter sender = GetRemoteCharacter(msg.SenderId);
+                mMatchOver |= msg.Code == CMessageCodes.MatchOver;
+                if (sender == null && msg.Code == CMessageCodes.PlayerJoined)
+                {
+                    sender = AddRemoteCharacter(session.GetPlayerById(msg.SenderId));
+                }
                 if (sender != null)
                 {
                     sender.QueueMessage(msg);
@@ -322,11 +330,24 @@ namespace Engine.Games.Action
             }
         }
 
+        // A player who joined the match in progress gets his remote character.
+        private CCharacter AddRemoteCharacter(IPlayer player)
+        {
+            CCharacter character = mManager.CreateRemoteCharacter(this, player, mCharacters.Count);
+            mCharacters.Add(character);
+            character.Load();
+            character.BeginPlaying();
+            RefreshSharedData();
+            return character;
+        }
+
         #endregion
 
         #region Member Variables
 
         private CGameMode mGameMode;
+        private CCharacterManager mManager;
+        private bool mMatchOver;
         private int mScoreLimit;
         private TTime mTimeLimit;
         private List<CCharacter> mCharacters = new List<CCharacter>();
@@ -366,7 +387,6 @@ namespace Engine.Games.Action
 
         internal List<CCharacter> CreateCharacters(CLevel level, bool online)
         {
-            List<XElement> templates = CActionGame.Data.Elements("Template").ToList();
             ISession session = Engine.Online.API.SessionManager.Session;
             List<IPlayer> players = new List<IPlayer>();
             for (int i = 0; online && session != null && i < session.AllPlayersCount; i++)
@@ -379,23 +399,10 @@ namespace Engine.Games.Action
             }
             List<XElement> bots = mParams.Element.Elements("Bot").ToList();
 
-            List<CCharacterParams> all = new List<CCharacterParams>();
-            foreach (IPlayer player in players)
-            {
-                bool local = player == null || player.IsLocal;
-                int templateIndex = local ? GetLocalCharacterTemplateIndex() : GetRemoteCharacterTemplateIndex(player);
-                CCharacterParams param = NewParams(level, templates[Math.Clamp(templateIndex, 0, templates.Count - 1)]);
-                param.Kind = local ? CCharacterParams.EKind.Local : CCharacterParams.EKind.Remote;
-                param.LocalIndex = local ? 0 : -1;
-                param.OnlineId = player != null ? player.Id : (byte)0;
-                param.Name = player != null ? player.Name : CActionGame.GamerTag;
-                all.Add(param);
-            }
+            List<CCharacterParams> all = players.ConvertAll(player => PlayerParams(level, player));
             for (int i = 0; i < all.Count; i++)
             {
-                TMatrix start = GetStartingPosition(all[i], i, all.Count, level);
-                all[i].StartPosition = start.Translation;
-                all[i].StartForward = start.Forward;
+                SetStart(all[i], i, all.Count, level);
             }
             foreach (XElement bot in bots)
             {
@@ -409,13 +416,41 @@ namespace Engine.Games.Action
                 all.Add(param);
             }
 
-            List<CCharacter> characters = new List<CCharacter>();
-            foreach (CCharacterParams param in all)
-            {
-                string className = CActionGame.Attribute(CActionGame.Data, param.Kind + "CharacterClass");
-                characters.Add(CReflectionHelper.Create<CCharacter>(className, param));
-            }
-            return characters;
+            return all.ConvertAll(Create);
+        }
+
+        // The character of a player who joined the match in progress, at the index-th spawn point.
+        internal CCharacter CreateRemoteCharacter(CLevel level, IPlayer player, int index)
+        {
+            CCharacterParams param = PlayerParams(level, player);
+            SetStart(param, index, index + 1, level);
+            return Create(param);
+        }
+
+        private CCharacterParams PlayerParams(CLevel level, IPlayer player)
+        {
+            List<XElement> templates = CActionGame.Data.Elements("Template").ToList();
+            bool local = player == null || player.IsLocal;
+            int templateIndex = local ? GetLocalCharacterTemplateIndex() : GetRemoteCharacterTemplateIndex(player);
+            CCharacterParams param = NewParams(level, templates[Math.Clamp(templateIndex, 0, templates.Count - 1)]);
+            param.Kind = local ? CCharacterParams.EKind.Local : CCharacterParams.EKind.Remote;
+            param.LocalIndex = local ? 0 : -1;
+            param.OnlineId = player != null ? player.Id : (byte)0;
+            param.Name = player != null ? player.Name : CActionGame.GamerTag;
+            return param;
+        }
+
+        private void SetStart(CCharacterParams param, int index, int numCharacters, CLevel level)
+        {
+            TMatrix start = GetStartingPosition(param, index, numCharacters, level);
+            param.StartPosition = start.Translation;
+            param.StartForward = start.Forward;
+        }
+
+        private static CCharacter Create(CCharacterParams param)
+        {
+            string className = CActionGame.Attribute(CActionGame.Data, param.Kind + "CharacterClass");
+            return CReflectionHelper.Create<CCharacter>(className, param);
         }
 
         private CCharacterParams NewParams(CLevel level, XElement template)

@@ -1,12 +1,11 @@
 // Plain stand-in for the unavailable engine: state machines and entities.
-using System;
 using System.Collections.Generic;
 
 namespace Engine.Logic
 {
     #region TState
 
-    // A state: its id (>= 0) and its callbacks, any of which may be null.
+    // A state: its id and its callbacks, any of which may be null.
     public struct TState
     {
         public delegate void EnterCallback();
@@ -31,15 +30,8 @@ namespace Engine.Logic
 
     #region CStateMachine
 
-    // Rules:
-    // - Begin and ChangeState switch at once: the current state's leave runs (if a state is current),
-    //   then the new state becomes current with loop time and count reset, then its enter runs.
-    //   ChangeState to the current id re-enters it; on a stopped machine it just enters the state.
-    // - Update adds elapsed to the loop time, counts the loop and runs the loop callback, which
-    //   returns the next state id: the current id (or any negative id) stays, another id changes
-    //   state. The return value is ignored if the callback itself changed or ended the machine.
-    // - End runs the current state's leave; afterwards CurrentStateId is -1.
-    // - Unknown ids throw.
+    // Changing state runs the current state's leave, resets the loop time and count, then runs the new state's enter;
+    // a loop callback returns the next state id.
     public class CStateMachine
     {
         private readonly Dictionary<int, TState> mStates = new Dictionary<int, TState>();
@@ -51,13 +43,8 @@ namespace Engine.Logic
         public TTime CurrentStateLoopTime { get { return mLoopTime; } }
         public int CurrentStateLoopCount { get { return mLoopCount; } }
 
-        // A state added again under the same id replaces the earlier one.
         public void AddState(TState state)
         {
-            if (state.Id < 0)
-            {
-                throw new ArgumentOutOfRangeException(nameof(state), "State ids must be >= 0.");
-            }
             mStates[state.Id] = state;
         }
 
@@ -68,11 +55,7 @@ namespace Engine.Logic
 
         public void ChangeState(int stateId)
         {
-            TState next;
-            if (!mStates.TryGetValue(stateId, out next))
-            {
-                throw new InvalidOperationException("State " + stateId + " was not added.");
-            }
+            TState next = mStates[stateId];
             End();
             mCurrentStateId = stateId;
             mLoopTime = TTime.Zero;
@@ -89,8 +72,6 @@ namespace Engine.Logic
             TState current = mStates[mCurrentStateId];
             current.OnLeave?.Invoke();
             mCurrentStateId = -1;
-            mLoopTime = TTime.Zero;
-            mLoopCount = 0;
         }
 
         public void Update(TTime elapsed)
@@ -108,7 +89,7 @@ namespace Engine.Logic
                 return;
             }
             int nextId = onLoop(elapsed);
-            if (mCurrentStateId == loopedId && nextId != loopedId && nextId >= 0)
+            if (mCurrentStateId == loopedId && nextId != loopedId)
             {
                 ChangeState(nextId);
             }
@@ -151,47 +132,37 @@ namespace Engine.Logic.API
     // Registry of the live entities by id.
     public static class World
     {
-        private static readonly Dictionary<int, CEntity> mEntities = new Dictionary<int, CEntity>();
-        private static int mLastEntityId;
+        private static readonly Dictionary<int, CEntity> sEntities = new Dictionary<int, CEntity>();
+        private static int sLastEntityId;
 
-        // Increasing ids from 1, skipping ids already registered; Clear starts them again.
+        // Increasing ids from 1; Clear starts them again.
         public static int CreateEntityId()
         {
-            do
-            {
-                ++mLastEntityId;
-            }
-            while (mEntities.ContainsKey(mLastEntityId));
-            return mLastEntityId;
+            return ++sLastEntityId;
         }
 
         // The entity as T, or null when there is none under that id or it is not a T.
         public static T GetEntityAs<T>(int entityId) where T : CEntity
         {
             CEntity entity;
-            return mEntities.TryGetValue(entityId, out entity) ? entity as T : null;
+            return sEntities.TryGetValue(entityId, out entity) ? entity as T : null;
         }
 
         public static void Clear()
         {
-            mEntities.Clear();
-            mLastEntityId = 0;
+            sEntities.Clear();
+            sLastEntityId = 0;
         }
 
         // A later entity under the same id takes its place.
         internal static void Register(CEntity entity)
         {
-            mEntities[entity.Id] = entity;
+            sEntities[entity.Id] = entity;
         }
 
-        // Removes the entity only if it is the one registered under its id.
         internal static void Unregister(CEntity entity)
         {
-            CEntity registered;
-            if (mEntities.TryGetValue(entity.Id, out registered) && registered == entity)
-            {
-                mEntities.Remove(entity.Id);
-            }
+            sEntities.Remove(entity.Id);
         }
     }
 

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using Engine.Gui;
 using Engine.Input;
+using Microsoft.Xna.Framework.Input;
 
 namespace Engine.Online
 {
@@ -234,16 +235,12 @@ namespace Engine.Online
 
     #region CSessionsMenu
 
-    // The sessions screen: found sessions as buttons Session1, Session2, ...; A joins the focused one, X hosts,
-    // Y refreshes, B goes back to the multiplayer menu.
+    // The sessions screen: found sessions as buttons Session1, Session2, ..., scrolled by Up/Down past the first or
+    // last row; A joins the focused one, X hosts, Y refreshes, B goes back to the multiplayer menu.
     public class CSessionsMenu : CMenu
     {
         public class COpenParams
         {
-            public COpenParams()
-            {
-            }
-
             public bool XboxLive { get; set; }
             public bool JoinInvitedSession { get; set; }
         }
@@ -292,6 +289,7 @@ namespace Engine.Online
             {
                 RegisterButtonCallback("Session" + i, OnJoin);
             }
+            mFirstRow = 0;
             Refresh();
             base.OnOpen(param);
             ShowButtons(true);
@@ -307,7 +305,7 @@ namespace Engine.Online
             int row = 1;
             for (; GetWindow("Session" + row) != null; row++)
             {
-                CSession session = row <= mSessions.Count ? mSessions[row - 1] : null;
+                CSession session = mFirstRow + row <= mSessions.Count ? mSessions[mFirstRow + row - 1] : null;
                 HideWindow("Session" + row, session == null);
                 HideWindow("Session" + row + "Info", session == null);
                 if (session != null)
@@ -317,8 +315,8 @@ namespace Engine.Online
                 }
             }
             ChangeLabelText(StatusLabel, mSessions.Count > 0 ? mSessions.Count + " sessions found" : "No sessions found");
-            ShowUpArrow(false);
-            ShowDownArrow(mSessions.Count > row - 1);
+            ShowUpArrow(mFirstRow > 0);
+            ShowDownArrow(mSessions.Count > mFirstRow + row - 1);
             RefreshFocus();
             ShowButtons(true);
         }
@@ -333,9 +331,30 @@ namespace Engine.Online
                     index = i - 1;
                 }
             }
-            if (index < mSessions.Count)
+            if (mFirstRow + index < mSessions.Count)
             {
-                Join(mSessions[index]);
+                Join(mSessions[mFirstRow + index]);
+            }
+        }
+
+        // Up on the first row or Down on the last moves the list by one where there is more.
+        internal override void HandleInput(CInputFrame input)
+        {
+            bool up = input.KeyPressed(Keys.Up) || input.ButtonPressed(Buttons.DPadUp);
+            bool down = input.KeyPressed(Keys.Down) || input.ButtonPressed(Buttons.DPadDown);
+            if (up && FocusedWindow == GetWindow("Session1") && mFirstRow > 0)
+            {
+                mFirstRow--;
+                Refresh();
+            }
+            else if (down && FocusedWindow == GetWindow("Session" + CountRows("Session")) && mFirstRow + CountRows("Session") < mSessions.Count)
+            {
+                mFirstRow++;
+                Refresh();
+            }
+            else
+            {
+                base.HandleInput(input);
             }
         }
 
@@ -349,7 +368,7 @@ namespace Engine.Online
             Engine.Online.API.SessionManager.Join(session, SessionEventHandler);
             OpenOnlineGameModeLayer();
             CloseThisLayer();
-            Engine.Online.API.SessionManager.AnnounceLocalPlayer();
+            Engine.Online.API.SessionManager.AnnouncePlayers();
         }
 
         protected override void OnXButtonPressed(TAction action, EControllerId controllerId)
@@ -357,7 +376,7 @@ namespace Engine.Online
             Engine.Online.API.SessionManager.Host(mXboxLive, SessionEventHandler);
             OpenOnlineGameModeLayer();
             CloseThisLayer();
-            Engine.Online.API.SessionManager.AnnounceLocalPlayer();
+            Engine.Online.API.SessionManager.AnnouncePlayers();
         }
 
         protected override void OnYButtonPressed(TAction action, EControllerId controllerId)
@@ -372,6 +391,7 @@ namespace Engine.Online
         }
 
         private bool mXboxLive;
+        private int mFirstRow;
         private List<CSession> mSessions = new List<CSession>();
     }
 
@@ -408,11 +428,12 @@ namespace Engine.Online.API
             sFound.Remove(found);
         }
 
-        internal static void AnnounceLocalPlayer()
+        // Tells the game of every player in the session it entered, the local player last.
+        internal static void AnnouncePlayers()
         {
-            if (sSession != null && sSession.EventHandler != null)
+            for (int i = 0; sSession != null && sSession.EventHandler != null && i < sSession.AllPlayersCount; i++)
             {
-                sSession.EventHandler.OnPlayerJoinedSession(sSession.FirstLocalPlayer, sSession);
+                sSession.EventHandler.OnPlayerJoinedSession(sSession.GetPlayerByIndex(i), sSession);
             }
         }
 

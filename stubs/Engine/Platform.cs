@@ -77,8 +77,8 @@ namespace Engine
             }
         }
 
-        // Finds a class by its full name in the added assemblies, else an engine class by its simple name.
-        internal static Type FindType(string className)
+        // Finds a class by its full name in the added assemblies, else an engine class by its simple name; null if none.
+        private static Type FindType(string className)
         {
             foreach (Assembly assembly in sAssemblies)
             {
@@ -95,7 +95,7 @@ namespace Engine
                     return type;
                 }
             }
-            throw new InvalidOperationException("class not found: " + className);
+            return null;
         }
 
         internal static T Create<T>(string className, params object[] args)
@@ -174,7 +174,6 @@ namespace Engine
         public bool IsOpen { get; internal set; }
 
         internal string Name { get { return mParams.Name; } }
-        internal CLayerParams Params { get { return mParams; } }
         internal List<CWindow> Windows { get { return mWindows; } }
         internal virtual bool CapturesInput { get { return false; } }
 
@@ -206,6 +205,17 @@ namespace Engine
             {
                 window.Visible = !hide;
             }
+        }
+
+        // The number of windows named prefix1, prefix2, ... one after the other.
+        internal int CountRows(string prefix)
+        {
+            int rows = 0;
+            while (GetWindow(prefix + (rows + 1)) != null)
+            {
+                rows++;
+            }
+            return rows;
         }
 
         protected CWindow GetWindow(string name)

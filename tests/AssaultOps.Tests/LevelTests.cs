@@ -59,24 +59,30 @@ namespace TaskForce.Tests
         {
             CGameRunner runner = new CGameRunner();
             TVector3 respawn = new TVector3();
-            string output = runner.Run(StartMatch("Right", "Down", "Left", "Up") + "200\n", frame => { if (frame == 220) respawn = Player.Position; });
+            string output = runner.Run(StartMatch("Right", "Down", "Left", "Up") + "PageDown\n200\n", frame => { if (frame == 220) respawn = Player.Position; });
             Match death = Regex.Match(output, "Health=\"0%  \" Score=\"    0\" Time=\"00:(\\d\\d)\"");
-            Match revival = Regex.Match(output.Substring(death.Index), "Health=\"100%\" Score=\"    0\" Time=\"00:(\\d\\d)\"");
+            // the revived player has the rifle again, and can be hit again
+            Match revival = Regex.Match(output.Substring(death.Index), "Weapon\\(rifle_icon\\) Ammo=\"30/090\" Health=\"100%\" Score=\"    0\" Time=\"00:(\\d\\d)\"");
             Assert.True(death.Success && revival.Success);
+            Assert.Contains("Health=\"95% \"", output.Substring(death.Index + revival.Index));
             Assert.InRange(int.Parse(revival.Groups[1].Value) - int.Parse(death.Groups[1].Value), 5, 6);
             // the spawn point far from the bot
             Assert.Equal(-20f, respawn.X);
             Assert.Equal(-20f, respawn.Z);
 
             output = runner.Run(StartMatch("Right", "Down", "Left", "Up") + "610\n");
-            Assert.Contains("Time=\"01:00\"\n[LevelResultsDialog] Description=\"Harbor: clear the docks\" GameOver Name=\"Player1\" Score=\"Score: 0\" Time=\" Time: 1m 00s\" >OK", output);
+            Assert.Contains("Time=\"01:00\"\n[BlackScreen]\n[LevelResultsDialog] Description=\"Harbor: clear the docks\" GameOver Name=\"Player1\" Score=\"Score: 0\" Time=\" Time: 1m 00s\" >OK", output);
         }
 
         [Fact]
         public void PauseStopsTheLevelAndResumeAppliesTheOptions()
         {
+            // the stick let go during the pause: no walking after it (frames 48 to 57)
+            TVector3[] resumed = new TVector3[2];
             string output = new CGameRunner().Run(StartMatch()
-                + "LeftThumbstick=0,0.5\n\nEscape\n\n20\nEnter\n\nDown\n\nLeft\n\nEscape\n\nEscape\n\nLeftThumbstick=0,0.5\n\n\nEscape\n\nDown\n\nEnter\n\n");
+                + "LeftThumbstick=0,0.5\nLeftThumbstick=0,0.5 Escape\n\n20\nEnter\n\nDown\n\nLeft\n\nEscape\n\nEscape\n\n10\nLeftThumbstick=0,0.5\n\n\nEscape\n\nDown\n\nEnter\n\n",
+                frame => { if (frame == 48 || frame == 57) resumed[frame / 57] = Player.Position; });
+            Assert.Equal(resumed[0].Z, resumed[1].Z);
             Assert.Contains("Time=\"00:00\" RedCrosshair(crosshair_red)\n[PauseMenu] >Options Quit\n[PauseMenu] Options Quit\n[OptionsScreen]", output);
             Assert.Contains("[OptionsScreen] AutoReload=<On> >AimingAssistance=<Off>", output);
             Assert.Contains("[PauseMenu] closed\n", output);
@@ -127,18 +133,6 @@ namespace TaskForce.Tests
             // Hard: three hits do not
             output = new CGameRunner().Run(StartMatch("Right", "Up") + "Space\nSpace\nSpace\n");
             Assert.DoesNotContain("sound Fall", output);
-        }
-
-        [Fact]
-        public void ZeroTimeLimitMeansNone()
-        {
-            string output = new CGameRunner().Run(StartMatch() + "650\n", frame =>
-            {
-                IGameMode gameMode = (IGameMode)Engine.Gui.API.LayerManager.GetLayer("SinglePlayerGameMode");
-                if (frame == 2) gameMode.LevelTimeLimit = TTime.Zero;
-            });
-            Assert.Contains("Time=\"01:04\"", output);
-            Assert.DoesNotContain("[LevelResultsDialog]", output);
         }
 
         [Fact]

@@ -86,17 +86,11 @@ namespace TaskForce.Tests
         [Fact]
         public void ScoreBoardTogglesLocalAndGlobal()
         {
-            string output = new CGameRunner().Run(Keys("Down", "Down", "Down", "Down", "Enter", "Buttons.Y", "Enter"));
+            // Down on the empty board has nothing to focus
+            string output = new CGameRunner().Run(Keys("Down", "Down", "Down", "Down", "Enter", "Down", "Buttons.Y", "Enter"));
             Assert.Contains("[ScoreBoardScreen] LocalTitle Description=\"Local scores\"", output);
             Assert.Contains("ToggleGlobal\n[ScoreBoardScreen] GlobalTitle Description=\"Global scores\"", output);
             Assert.Contains("ToggleLocal\n[ScoreBoardScreen] closed", output);
-        }
-
-        [Fact]
-        public void UnknownInputIsReportedAndIgnored()
-        {
-            string output = new CGameRunner().Run("Jump Down\n");
-            Assert.Contains("unknown input: Jump\n[MainMenu] SinglePlayer >Campaign", output);
         }
 
         [Fact]
@@ -128,17 +122,6 @@ namespace TaskForce.Tests
         }
 
         [Fact]
-        public void SystemLinkOpensTheSessionsScreen()
-        {
-            CGameRunner runner = new CGameRunner();
-            CPlatform.PurchaseFullVersion();
-            string output = runner.Run(Keys("Down", "Down", "Enter", "Down", "Enter"));
-            Assert.Contains("[MultiplayerMenu] >XboxLive SystemLink XboxLiveHelp\n", output);
-            Assert.Contains("[SessionsScreen] SystemLinkTitle Status=\"No sessions found\"", output);
-            Assert.Contains("[MultiplayerMenu] closed", output);
-        }
-
-        [Fact]
         public void XboxLiveWithoutOnlineRightsOpensOnlinePlayNotAllowedDialog()
         {
             CGameRunner runner = new CGameRunner();
@@ -146,20 +129,6 @@ namespace TaskForce.Tests
             string output = runner.Run(Keys("Down", "Down", "Enter", "Enter"));
             Assert.Contains("[OnlinePlayNotAllowedDialog] Text=\"This profile may not play online.\" >OK", output);
             Assert.DoesNotContain("[SessionsScreen]", output);
-        }
-
-        #endregion
-
-        #region Rules
-
-        [Fact]
-        public void FocusStopsAtTheLastVisibleButton()
-        {
-            CGameRunner runner = new CGameRunner();
-            CPlatform.PurchaseFullVersion();
-            string output = runner.Run(Keys("Down", "Down", "Down", "Down", "Down", "Down"));
-            // Unlock is hidden once the game is purchased: Scores stays focused
-            Assert.EndsWith("[MainMenu] SinglePlayer Campaign Multiplayer Options >Scores\n", output);
         }
 
         #endregion

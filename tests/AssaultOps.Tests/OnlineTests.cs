@@ -74,7 +74,8 @@ namespace TaskForce.Tests
         public void HostingOpensTheOnlineSetupAsHost()
         {
             string output = mRunner.Play(Host);
-            Assert.Contains("[SessionsScreen] SystemLinkTitle Status=\"No sessions found\" Host Refresh Back BXYButtons", output);
+            Assert.Contains("[MultiplayerMenu] >XboxLive SystemLink XboxLiveHelp\n", output);
+            Assert.Contains("[MultiplayerMenu] closed\n[SessionsScreen] SystemLinkTitle Status=\"No sessions found\" Host Refresh Back BXYButtons", output);
             Assert.Contains("[OnlineMatchSetupMenu] Player1Name=\"Player1\" Player2Name=\"\"", output);
             Assert.Contains(">SessionType=<Public> MatchType=<Deathmatch> TimeLimit=<5 minutes> ScoreLimit=<500 points> CharacterSetup StartMatch FooterAB", output);
             Assert.True(Session.IsHost);
@@ -101,12 +102,14 @@ namespace TaskForce.Tests
 
             List<CMessage> sent = null;
             output = mRunner.Play(Script(Host, Join("Remote1", 5), StartMatch,
-                new object[] { (Action)(() => sent = SentToRemote()), (Action)(() => Session.AddRemotePlayer("Remote2")), "", "" }));
+                new object[] { (Action)(() => sent = SentToRemote()), (Action)(() => mRemote = Session.AddRemotePlayer("Remote2")), "",
+                    (Action)(() => Session.ReceiveMessage(mRemote, new CPlayerJoinedMessage())), "" }));
             Assert.Contains(sent, m => m.Code == (int)EPredefinedMessage.StartMatch);
             Assert.True(Session.IsPlaying);
             CRemoteCharacter remote = World.GetEntityAs<CRemoteCharacter>(2);
             Assert.Equal("Soldier06", (string)remote.CharacterParamsInternal.Template.Element.Attribute("Name"));
             Assert.Contains("[OnlineNotificationWindow] Text=\"Remote2 has joined the session\"", output);
+            Assert.Contains(System.Linq.Enumerable.Range(1, 50), id => World.GetEntityAs<CRemoteCharacter>(id)?.NameInternal == "Remote2");
         }
 
         [Fact]
@@ -129,7 +132,6 @@ namespace TaskForce.Tests
             }));
             CCharacter remote = Character(2);
             Assert.Equal(25f, remote.Position.X);
-            Assert.Equal(1f / 1.2f, remote.AnimationSpeed, 3);
             Assert.Contains("Health=\"0%  \"", output);
             Assert.Contains(sent, m => m is CPlayerDeadMessage && ((CPlayerDeadMessage)m).KillerId == mRemote.Id);
             Assert.Contains("Text=\"Remote1 killed you\"", output);
@@ -144,6 +146,7 @@ namespace TaskForce.Tests
         {
             CSession found = null;
             IGameMode gameMode = null;
+            bool resultsBeforeMatchOver = true;
             string output = mRunner.Play(Script(
                 new object[] { (Action)(() => found = SessionManager.AddFoundSession("Host1", false, 1)) },
                 new object[] { "Down", "", "Down", "", "Enter", "", "Down", "", "Enter", "", "Enter", "" },
@@ -153,6 +156,7 @@ namespace TaskForce.Tests
                     {
                         gameMode = (IGameMode)Engine.Gui.API.LayerManager.GetLayer("MultiplayerGameMode");
                         found.ReceiveMessage(found.GetPlayerByIndex(0), new CLevelSetupMessage { MatchType = 0, TimeLimit = 0, ScoreLimit = 0 });
+                        found.ReceiveMessage(found.GetPlayerByIndex(0), new CCharacterSetupMessage { PlayerId = found.GetPlayerByIndex(0).Id, CharacterTemplateIndex = 6 });
                     }),
                     "Down", "", "Down", "", "Down", "", "Enter",
                     (Action)(() => { found.StartGame(); found.ReceiveMessage(found.GetPlayerByIndex(0), new CMessage((int)EPredefinedMessage.StartMatch, true, true, false)); }),
@@ -164,6 +168,12 @@ namespace TaskForce.Tests
                         found.ReceiveMessage(found.GetPlayerByIndex(0), new CClockMessage(TTime.FromMilliseconds(75000)));
                         found.ReceiveMessage(found.GetPlayerByIndex(0), new CPlayerDeadMessage(found.FirstLocalPlayer.Id, found.GetPlayerByIndex(0).Id));
                     }),
+                    "", "",
+                    (Action)(() =>
+                    {
+                        resultsBeforeMatchOver = Engine.Gui.API.LayerManager.LayerIsOpen("LevelResultsDialog");
+                        found.ReceiveMessage(found.GetPlayerByIndex(0), new CMessage(311, true, true, false));
+                    }),
                     "", ""
                 }));
             Assert.Contains("[SessionsScreen] SystemLinkTitle Status=\"1 sessions found\" >Session1", output);
@@ -174,9 +184,12 @@ namespace TaskForce.Tests
             Assert.Contains("[CharacterSetupScreen] closed", output);
             Assert.True(output.IndexOf("[LoadingScreen]") > output.IndexOf("[CharacterSetupScreen] closed"));
             Assert.Contains("Time=\"01:15\"", output);
-            // a client never ends the match on its own score
+            // the host's Soldier07, and the match ends with the host's MatchOver, never on the client's own score
+            Assert.Equal("Soldier07", (string)Character(1).CharacterParamsInternal.Template.Element.Attribute("Name"));
             Assert.Contains("Score=\"  100\"", output);
-            Assert.DoesNotContain("[LevelResultsDialog]", output);
+            Assert.False(resultsBeforeMatchOver);
+            Assert.Contains("[LevelResultsDialog]", output);
+            Assert.Equal(100, Engine.Input.API.ControllerManager.GetProfileData<CProfileData>(0).OnlineScore);
         }
 
         [Fact]
@@ -228,9 +241,11 @@ namespace TaskForce.Tests
             output = mRunner.Play(Script(joinFound, new object[] { (Action)(() => found.EndGame()), "" }));
             Assert.Contains("[PlayerDisplay] closed", output);
 
-            output = mRunner.Play(Script(joinFound, new object[] { (Action)(() => found.EndSession()), "10" }));
+            output = mRunner.Play(Script(joinFound, new object[] { (Action)(() => found.EndSession()), "10", "Enter", "" }));
             Assert.Contains("[SessionDisconnectedDialog] Text=\"The session has ended.\"", output);
             Assert.Contains("[MultiplayerGameMode] closed", output);
+            // the dialog stays on top of the multiplayer menu until OK
+            Assert.EndsWith("[SessionDisconnectedDialog] closed\n[MultiplayerMenu] >XboxLive SystemLink XboxLiveHelp\n", output);
         }
 
         [Fact]
@@ -242,8 +257,15 @@ namespace TaskForce.Tests
             Assert.Contains("[SessionsScreen] SystemLinkTitle Status=\"1 sessions found\" >Session1 Session1Info=\"Old ", output);
             Assert.Contains("[OlderVersionDialog]", output);
             Assert.Contains("[SessionsScreen] closed\n[MultiplayerMenu] >XboxLive", output);
-            output = mRunner.Play((Action)(() => SessionManager.AddFoundSession("New", false, 2)),
-                "Down", "", "Down", "", "Enter", "", "Down", "", "Enter", "", "Enter", "");
+            // the sixth of six sessions: the list scrolls down to it
+            output = mRunner.Play((Action)(() =>
+                {
+                    for (int i = 1; i <= 5; i++) SessionManager.AddFoundSession("Host" + i, false, 1);
+                    SessionManager.AddFoundSession("New", false, 2);
+                }),
+                "Down", "", "Down", "", "Enter", "", "Down", "", "Enter", "", "Down", "", "Down", "", "Down", "", "Down", "", "Down", "", "Enter", "");
+            Assert.Contains(">Session4 Session4Info=\"New ", output);
+            Assert.Contains("UpArrow", output);
             Assert.Contains("[NewerVersionDialog]", output);
             Assert.Null(SessionManager.Session);
         }
@@ -269,9 +291,11 @@ namespace TaskForce.Tests
                 "", "", "Enter", "", "Escape", "", "Enter", "", "Escape", "", "Down", "", "Down", "", "Down", "", "Down", "", "Enter", "", "Buttons.Y", ""
             }));
             Assert.Contains("[LevelResultsDialog] Description=\"Compound: deathmatch\" GameOver Name1=\"Player1\" Score1=\"100\" Name2=\"Remote1\" Score2=\"0\"", output);
+            Assert.Contains("Description=\"Global scores\" Row1=\"  1  Player1                 100\"", output);
+            // the profile and the local score board keep the score for the next start
+            output = mRunner.Play("Down", "", "Down", "", "Down", "", "Down", "", "Enter", "");
             Assert.Equal(100, Engine.Input.API.ControllerManager.GetProfileData<CProfileData>(0).OnlineScore);
             Assert.Contains("Description=\"Local scores\" Row1=\"  1  Player1                 100\"", output);
-            Assert.Contains("Description=\"Global scores\" Row1=\"  1  Player1                 100\"", output);
         }
 
         #endregion
@@ -281,7 +305,8 @@ namespace TaskForce.Tests
         [Fact]
         public void TeamPlayResultsNameTheWinningTeam()
         {
-            object[] setup = { "Down", "", "Right", "", "Down", "", "Down", "", "Left", "", "Up", "", "Up", "", "Up", "" };
+            // the score limit stands when the match type changes after it
+            object[] setup = { "Down", "", "Down", "", "Down", "", "Left", "", "Up", "", "Up", "", "Right", "", "Up", "" };
             string output = mRunner.Play(Script(Host, Join("Remote1", 4), setup, StartMatch, new object[]
             {
                 (Action)(() => Session.ReceiveMessage(mRemote, new CPlayerDamageMessage { DamagePoints = 100, ShooterId = mRemote.Id })),

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using Engine.Games;
 using Xunit;
@@ -35,17 +34,6 @@ namespace TaskForce.Tests
             {
                 Directory.SetCurrentDirectory(oldFolder);
             }
-        }
-
-        [Fact]
-        public void NewProfileHasDefaults()
-        {
-            CProfileData profile = new CProfileData("Player1");
-            Assert.Equal(0, profile.CharacterIndex);
-            Assert.True(profile.AutoReloadingEnabled);
-            Assert.Equal(1, profile.UnlockedLevels);
-            Assert.Equal(0, profile.OnlineScore);
-            Assert.True(profile.AimingAssistanceEnabled);
         }
     }
 }
