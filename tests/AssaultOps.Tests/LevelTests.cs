@@ -59,7 +59,7 @@ namespace TaskForce.Tests
         {
             CGameRunner runner = new CGameRunner();
             TVector3 respawn = new TVector3();
-            string output = runner.Run(StartMatch("Right", "Down", "Left", "Up") + "PageDown\n200\n", frame => { if (frame == 220) respawn = Player.Position; });
+            string output = runner.Run(StartMatch("Right", "Down", "Left", "Up") + "PageDown\n240\n", frame => { if (frame == 220) respawn = Player.Position; });
             Match death = Regex.Match(output, "Health=\"0%  \" Score=\"    0\" Time=\"00:(\\d\\d)\"");
             // the revived player has the rifle again, and can be hit again
             Match revival = Regex.Match(output.Substring(death.Index), "Weapon\\(rifle_icon\\) Ammo=\"30/090\" Health=\"100%\" Score=\"    0\" Time=\"00:(\\d\\d)\"");
@@ -125,11 +125,13 @@ namespace TaskForce.Tests
         [Fact]
         public void TheDifficultySetsTheBotsToughnessAndFiringDelay()
         {
-            // Easy: two hits kill the bot, and its first shot comes after two seconds
+            // Easy: two hits kill the bot, and its first shot comes after two seconds,
             string output = new CGameRunner().Run(StartMatch("Left", "Up") + "Space\nSpace\n");
             Assert.Contains("sound Fall", output);
             output = new CGameRunner().Run(StartMatch("Left", "Up") + "40\n");
             Assert.Matches("Health=\"100%\" Score=\"    0\" Time=\"00:02\"\n.*Health=\"95% \" Score=\"    0\" Time=\"00:02\"", output);
+            // and the next one two seconds after it
+            Assert.Contains("Health=\"95% \" Score=\"    0\" Time=\"00:03\"", output);
             // Hard: three hits do not
             output = new CGameRunner().Run(StartMatch("Right", "Up") + "Space\nSpace\nSpace\n");
             Assert.DoesNotContain("sound Fall", output);

@@ -237,6 +237,11 @@ namespace TaskForce.Tests
             Assert.Equal("You are the new host", NotificationText());
             Assert.Contains("[PlayerDisplay] closed", output);
             Assert.Contains("StartMatch FooterAB", output.Substring(output.LastIndexOf("[OnlineMatchSetupMenu]")));
+            // in the setup menu beside a match in progress: the new host leaves the match going
+            output = mRunner.Play((Action)(() => { found = SessionManager.AddFoundSession("Host1", false, 1); found.StartGame(); }),
+                "Down", "", "Down", "", "Enter", "", "Down", "", "Enter", "", "Enter", "", (Action)(() => found.MigrateHost()), "");
+            Assert.True(found.IsPlaying);
+            Assert.Contains("StartMatch FooterAB", output.Substring(output.LastIndexOf("[OnlineMatchSetupMenu]")));
 
             output = mRunner.Play(Script(joinFound, new object[] { (Action)(() => found.EndGame()), "" }));
             Assert.Contains("[PlayerDisplay] closed", output);

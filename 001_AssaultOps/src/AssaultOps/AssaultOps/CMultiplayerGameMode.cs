@@ -235,7 +235,8 @@ namespace TaskForce
                 }
 
                 // Quit level
-                QuitLevel(false);
+                if (LevelActive)
+                    QuitLevel(false);
             }
         }
 

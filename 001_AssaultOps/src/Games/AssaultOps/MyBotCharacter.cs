@@ -20,6 +20,7 @@ namespace TaskForce
         private int mMaxEntityId;
         private bool mPlayerWasInSight;
         private TTime mFiringDelay;
+        private TTime mFiringTime;
 
         public CBotCharacter(CCharacterParams param)
             : base(param)
@@ -327,11 +328,13 @@ namespace TaskForce
         private void OnEnterChaseSubState()
         {
             PathFinder.EndPoint = mLocalCharacterData.mPosition;
+            mFiringTime.Clear();
         }
 
         private int OnLoopChaseSubState(TTime elapsed)
         {
             ESubState nextState = ESubState.Chase;
+            mFiringTime += elapsed;
 
             bool playerInSight = PlayerInSight(ref mLocalCharacterData);
             bool firingInLoop = false;
@@ -342,9 +345,10 @@ namespace TaskForce
                 PathFinder.EndPoint = mLocalCharacterData.mPosition;
 
                 // attack only every X milliseconds
-                if (!mLocalCharacterData.mIsDead && SubStateMachine.CurrentStateLoopTime > mFiringDelay)
+                if (!mLocalCharacterData.mIsDead && mFiringTime > mFiringDelay)
                 {
                     FireWeapon(false);
+                    mFiringTime.Clear();
                     firingInLoop = true;
                 }
             }
