@@ -276,7 +276,7 @@ namespace Engine
         }
 
         // The field runs from startIndex to the end of the text: the last digit goes on the text's
-        // last character (MyPlayerDisplay passes the score label's whole text with startIndex 0, so
+        // last character (CPlayerDisplay passes the score label's whole text with startIndex 0, so
         // the label's preset width is the field width). The rest of the field is filled with '0' or
         // ' '. A number wider than the field grows the text, so no digit is lost.
         public static void CopyNumberDigitsRightAlign(int number, StringBuilder text, int startIndex, bool fillWithZeros)
