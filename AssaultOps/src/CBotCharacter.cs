@@ -139,9 +139,9 @@ namespace TaskForce
         {
             bool found = false;
             CArray<TSharedCharacterData> list = CharacterParams.SharedData;
-            for (int i = list.Size, j = 0; j < i && !found; j++)
+            for (int count = list.Size, i = 0; i < count && !found; i++)
             {
-                TSharedCharacterData data = list.Get(j);
+                TSharedCharacterData data = list.Get(i);
                 if (data.mIsLocal && data.mEntityId != Id)
                 {
                     found = true;
@@ -154,9 +154,9 @@ namespace TaskForce
         {
             int max = 0;
             CArray<TSharedCharacterData> shCharData = CharacterParams.SharedData;
-            for (int i = shCharData.Size, j = 0; j < i; j++)
+            for (int count = shCharData.Size, i = 0; i < count; i++)
             {
-                TSharedCharacterData data = shCharData.Get(j);
+                TSharedCharacterData data = shCharData.Get(i);
                 if (!data.mIsLocal && !data.mIsRemote)
                 {
                     max = CMath.Max(max, data.mEntityId);

@@ -179,7 +179,7 @@ namespace TaskForce
             for (int i = 0; i < numSpawnPoints; ++i)
             {
                 TMatrix tr = mPlayerSpawnPoints.Get(i);
-                float distToPlayers = GetDistancetoPlayers(tr.Translation);
+                float distToPlayers = GetDistanceToPlayers(tr.Translation);
                 if (distToPlayers > maxDistance)
                 {
                     maxDistance = distToPlayers;
@@ -197,7 +197,7 @@ namespace TaskForce
             }
         }
 
-        private float GetDistancetoPlayers(TVector3 point)
+        private float GetDistanceToPlayers(TVector3 point)
         {
             float minDist = CMath.LargeFloat;
 

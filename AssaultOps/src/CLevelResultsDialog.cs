@@ -96,10 +96,10 @@ namespace TaskForce
 
             if (mTeamPlay)
             {
-                bool alpha_wins = results.ComputeTeamScore(0) >= results.ComputeTeamScore(1);
+                bool alphaWins = results.ComputeTeamScore(0) >= results.ComputeTeamScore(1);
 
-                HideWindow("AlphaTeamWins", !alpha_wins);
-                HideWindow("BravoTeamWins", alpha_wins);
+                HideWindow("AlphaTeamWins", !alphaWins);
+                HideWindow("BravoTeamWins", alphaWins);
             }
             const int NumEntries = 8;
             for (int i = 0; i < NumEntries; i++)

@@ -236,12 +236,12 @@ namespace TaskForce
 		{
 			if(mCamera.IsThirdPerson && CharacterTemplate != null && IsPlaying && IsAlive)
 			{
-				// get camera back vector (projected on the ground)
-				TVector3 cameraBack = mCamera.LookAtVector;
-				cameraBack.Y = 0.0f;
+				// get camera forward vector (projected on the ground)
+				TVector3 cameraForward = mCamera.LookAtVector;
+				cameraForward.Y = 0.0f;
 
-				// calculate relative back vector 
-				TVector3 relativeBack = cameraBack.GetNormalized() * direction.Y;
+				// calculate relative forward vector 
+				TVector3 relativeForward = cameraForward.GetNormalized() * direction.Y;
 
 				// get camera right vector (projected on the ground)
 				TVector3 cameraRight = mCamera.RightVector;
@@ -251,7 +251,7 @@ namespace TaskForce
 				TVector3 relativeRight = cameraRight.GetNormalized() * direction.X;
 
 				// calculate relative direction
-				TVector3 relativeDirection = relativeBack + relativeRight;
+				TVector3 relativeDirection = relativeForward + relativeRight;
 
 				// get length
 				float length = relativeDirection.Length;
@@ -577,7 +577,7 @@ namespace TaskForce
 
 				if(PlayingOnline)
 				{
-					// send spawn to remote remote players
+					// send spawn to remote players
 					SendSpawnMessageToAllPlayers(position, direction);
 				}
 			}

@@ -180,11 +180,11 @@ namespace TaskForce
 		private bool RayCollision(TVector3 target)
 		{
 			TVector3 origin = Position;
-			TVector3 target1 = target - origin;
-			float distance = target1.Length;
-			target1.Normalize();
+			TVector3 direction = target - origin;
+			float distance = direction.Length;
+			direction.Normalize();
 
-			return Engine.Physics.API.Simulator.CollisionDetector.RayIntersectsAnything(origin, target1, distance);
+			return Engine.Physics.API.Simulator.CollisionDetector.RayIntersectsAnything(origin, direction, distance);
 		}
 	}
 }
