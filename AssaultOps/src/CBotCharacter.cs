@@ -269,11 +269,8 @@ namespace TaskForce
 
         protected override int OnLoopFinishedState(TTime elapsed)
         {
-            int finishCode = base.OnLoopFinishedState(elapsed);
-
             // keep idle animation from a previous state
-
-            return finishCode;
+            return base.OnLoopFinishedState(elapsed);
         }
 
         private void OnEnterPatrolSubState()
@@ -467,9 +464,7 @@ namespace TaskForce
 
         private int OnLoopDeadSubState(TTime elapsed)
         {
-            ESubState nextState = ESubState.Dead;
-
-            return (int)nextState;
+            return (int)ESubState.Dead;
         }
 
         private void OnLeaveDeadSubState()

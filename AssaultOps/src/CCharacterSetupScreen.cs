@@ -121,7 +121,7 @@ namespace TaskForce
         {
             CProfileData profileData = GetProfileData();
             if (profileData != null)
-                MoveFocus((int)profileData.CharacterIndex, true);
+                MoveFocus(profileData.CharacterIndex, true);
         }
 
 

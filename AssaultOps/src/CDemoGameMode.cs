@@ -58,9 +58,6 @@ namespace TaskForce
             COpenParams openParams = param as COpenParams;
             int levelIndex = (openParams != null) ? openParams.LevelIndex : 0;
 
-            // Get profile data
-            CProfileData profileData = GetProfileData();
-
             // Select and start level
             this.SelectLevel(levelIndex);
             this.StartLevel();

@@ -148,9 +148,7 @@ namespace TaskForce
         }
         protected override int OnLoopWaitingState(TTime elapsed)
         {
-            int result = base.OnLoopWaitingState(elapsed);
-
-            return result;
+            return base.OnLoopWaitingState(elapsed);
         }
         protected override void OnLeaveWaitingState()
         {
@@ -201,9 +199,7 @@ namespace TaskForce
         protected override int OnLoopFinishedState(TTime elapsed)
         {
             // Base.
-            int result = base.OnLoopFinishedState(elapsed);
-
-            return result;
+            return base.OnLoopFinishedState(elapsed);
         }
         #region Methods [private]
 

@@ -24,9 +24,6 @@ namespace TaskForce
             mPlayerSpawnPoints = new CArray<TMatrix>();
 
             SceneManager.FlatShadowsDirection = new TVector3(-0.7f, 0.6f, -0.3f);
-
-            // Init level specific custom properties
-            CPropertyParser properties = param.GetCustomProperties();
         }
 
         #endregion
@@ -74,12 +71,12 @@ namespace TaskForce
             InitSpawnPoints();
 
             // Disable collisions between players and items
-            Simulator.EnableCollisions(1, 3, false);
-            Simulator.EnableCollisions(2, 3, false);
+            Simulator.EnableCollisions(TCollisionGroups.Player, 3, false);
+            Simulator.EnableCollisions(TCollisionGroups.Bots, 3, false);
 
             // Disable level triggers at first (mainly avoid item triggers)
-            DisableTriggers(1);
-            DisableTriggers(2);
+            DisableTriggers((int)ETriggerId.Ammo);
+            DisableTriggers((int)ETriggerId.Health);
         }
 
         protected override void OnEnterPlayingState()

@@ -30,10 +30,6 @@ namespace TaskForce
 			Running = true;
 			mAiming = false;
 
-			// properties
-			CPropertyParser levelProps = param.CustomLevelProperties;
-			CPropertyParser charProps = param.Template != null ? param.Template.GetCustomProperties() : null;
-
 			// camera
 			mCamera = new CPlayerCamera((int)ESubEntityId.Camera, param.LocalIndex, false);
 			AddSubEntity(mCamera);
@@ -463,9 +459,7 @@ namespace TaskForce
 		//-------------------------------------------------------------------------------------------------------------------------------
 		protected override int OnLoopFinishedState(TTime elapsed)
 		{
-			int state = base.OnLoopFinishedState(elapsed);
-
-			return state;
+			return base.OnLoopFinishedState(elapsed);
 		}
       
 		//-------------------------------------------------------------------------------------------------------------------------------

@@ -22,9 +22,6 @@ namespace TaskForce
             InterpolateModelPosition = true;
             CapsuleCollisionGroupId = TCollisionGroups.Bots;
 
-            CPropertyParser levelProperties = param.CustomLevelProperties;
-            CPropertyParser templateProperties = (param.Template != null)? param.Template.GetCustomProperties() : null;
-
             // configure local sub-state machine
             SubStateMachine.AddState(
                 new TState((int)ESubState.Alive, OnEnterAliveSubState, OnLoopAliveSubState, OnLeaveAliveSubState));
@@ -69,9 +66,7 @@ namespace TaskForce
 
         protected override int OnLoopPlayingState(TTime elapsed)
         {
-            int finishCode = base.OnLoopPlayingState(elapsed);
-
-            return finishCode;
+            return base.OnLoopPlayingState(elapsed);
         }
 
         protected override void OnLeavePlayingState()
@@ -89,9 +84,7 @@ namespace TaskForce
 
         protected override int OnLoopFinishedState(TTime elapsed)
         {
-            int finishCode = base.OnLoopFinishedState(elapsed);
-
-            return finishCode;
+            return base.OnLoopFinishedState(elapsed);
         }
 
         private void OnEnterAliveSubState()
@@ -124,9 +117,7 @@ namespace TaskForce
 
         private int OnLoopDeadSubState(TTime elapsed)
         {
-            ESubState nextState = ESubState.Dead;
-
-            return (int)nextState;
+            return (int)ESubState.Dead;
         }
 
         private void OnLeaveDeadSubState()
