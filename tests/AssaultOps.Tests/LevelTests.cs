@@ -25,7 +25,7 @@ namespace TaskForce.Tests
             get { return World.GetEntityAs<CCharacter>(1); }
         }
 
-        #region Jobs
+        #region Playing a level
 
         [Fact]
         public void StartMatchLoadsTheLevelAndShowsTheHud()

@@ -16,7 +16,7 @@ namespace TaskForce.Tests
             return string.Join("\n\n", keys) + "\n\n";
         }
 
-        #region Jobs
+        #region Menus
 
         [Fact]
         public void StartShowsTheMainMenuOfTheTrial()

@@ -68,7 +68,7 @@ namespace TaskForce.Tests
             return World.GetEntityAs<CCharacter>(entityId);
         }
 
-        #region Jobs
+        #region Online play
 
         [Fact]
         public void HostingOpensTheOnlineSetupAsHost()
